@@ -14,6 +14,7 @@ namespace WindowsApplication1
         private Device device = null;        //Our rendering device
         VertexBuffer vertexBuffer = null;      // vertices
         VertexBuffer edge = null;              // edge vertexBuffer
+        Texture tex = null;                    // read from texture.bmp on the first frame
         bool pause = false;
         private PresentParameters presentParams = new PresentParameters();
         public float[] x;
@@ -111,6 +112,8 @@ namespace WindowsApplication1
                         frm.Render();
                         Application.DoEvents();
                     }
+                    if (tex != null)
+                        tex.Dispose();
                 }
             
         }
@@ -182,9 +185,11 @@ namespace WindowsApplication1
                 return;
             if (pause)
                 return;
-            // Loaded from a fixed path on every frame. If the file is absent, the Bitmap
+            // Loaded once from a fixed path on the first frame. If the file is absent, the Bitmap
             // constructor throws.
-            Texture tex = Texture.FromBitmap(device, new Bitmap(@"C:\texture.bmp"), Usage.None, Pool.Managed);
+            if (tex == null)
+                using (Bitmap bmp = new Bitmap(@"C:\texture.bmp"))
+                    tex = Texture.FromBitmap(device, bmp, Usage.None, Pool.Managed);
             device.Clear(ClearFlags.Target, Color.Blue, 1.0f, 0);
             device.BeginScene();
             // sets the texture to the picture loaded from "texture.bmp"

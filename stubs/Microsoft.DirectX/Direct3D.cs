@@ -43,11 +43,16 @@ namespace Microsoft.DirectX.Direct3D
         }
     }
 
-    public class Texture
+    public class Texture : IDisposable
     {
         public static Texture FromBitmap(Device device, Bitmap image, Usage usage, Pool pool)
         {
             return new Texture();
+        }
+
+        // Holds nothing to release.
+        public void Dispose()
+        {
         }
     }
 

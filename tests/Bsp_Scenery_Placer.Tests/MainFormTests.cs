@@ -66,16 +66,30 @@ namespace Bsp_Scenery_Placer.Tests
         }
 
         [Fact]
-        public void ViewMeshOpensVertsWithTheFileColumns()
+        public void ViewMeshOpensVertsWithTheFileColumnsAndReadsTheTextureOnce()
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "texture.bmp"), @"C:\texture.bmp", true);
             string path = Path.GetTempFileName();
             File.WriteAllLines(path, new[] { "0 0 0 0 0 0 0 1", "1 0 0 1 0 0 0 1", "0 1 0.5 0 1 0 0 -1" });
             Timer timer = new Timer { Interval = 500 };
-            timer.Tick += (sender, e) => { timer.Stop(); Application.OpenForms.OfType<Verts>().Single().Close(); };
+            int ticks = 0;
+            timer.Tick += (sender, e) =>
+            {
+                // The texture is read once, so the viewer goes on drawing after the file is gone.
+                if (++ticks == 1)
+                {
+                    File.Delete(@"C:\texture.bmp");
+                    return;
+                }
+                timer.Stop();
+                Application.OpenForms.OfType<Verts>().Single().Close();
+            };
             timer.Start();
 
             Verts verts = MainForm.ViewMesh(path);
+            timer.Stop();
+
+            Assert.Equal(2, ticks);
 
             Assert.Equal(new[] { 0f, 1f, 0f }, verts.x);
             Assert.Equal(new[] { 0f, 0f, 0.5f }, verts.z);
