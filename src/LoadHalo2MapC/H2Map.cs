@@ -81,71 +81,74 @@ namespace LoadHalo2MapC
                 // value with its top bit set becomes negative.
                 BinaryReader BinReader = new BinaryReader(new FileStream(MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
 
-                BinReader.BaseStream.Position = 0x00000010;
-                indexOffset = BinReader.ReadInt32();
-                indexSize = BinReader.ReadInt32();
-                metaSize = BinReader.ReadInt32();
+                try {
+                    BinReader.BaseStream.Position = 0x00000010;
+                    indexOffset = BinReader.ReadInt32();
+                    indexSize = BinReader.ReadInt32();
+                    metaSize = BinReader.ReadInt32();
 
-                BinReader.BaseStream.Position = 0x0000016C;
-                stringidindexoffset = BinReader.ReadInt32();
-                stringidtableoffset = BinReader.ReadInt32();
+                    BinReader.BaseStream.Position = 0x0000016C;
+                    stringidindexoffset = BinReader.ReadInt32();
+                    stringidtableoffset = BinReader.ReadInt32();
 
-                BinReader.BaseStream.Position = 0x000002C4;
-                fileTableOffset = BinReader.ReadInt32();
+                    BinReader.BaseStream.Position = 0x000002C4;
+                    fileTableOffset = BinReader.ReadInt32();
 
-                BinReader.BaseStream.Position = 0x00000198;          //Get map string
-                char chr;
-                // Reads a zero-terminated name with the reader's default UTF-8 decoding. The text
-                // is appended to the existing mapName.
-                while ((chr = BinReader.ReadChar()) != 0x00000000) {
-                    mapName = mapName + chr;
-                }
-
-                // Index header layout: a value at +0, the object index offset at +8 and the object
-                // count at +24.
-                BinReader.BaseStream.Position = indexOffset;          //Get offsets
-                primaryMagicConstantMagic = BinReader.ReadInt32();
-                BinReader.BaseStream.Position += 4;
-                objectIndexOffset = BinReader.ReadInt32();
-                BinReader.BaseStream.Position += 12;
-                objectCount = BinReader.ReadInt32();
-
-                // Tag entries start 32 bytes past indexOffset, moved by the difference of the two
-                // index values. If they are equal, entries begin at indexOffset + 32.
-                Int64 currentOffset = indexOffset + 32 + (objectIndexOffset - primaryMagicConstantMagic);
-                // One extra slot so tags can sit at 1..objectCount. Each entry is 16 bytes: a
-                // 4-char class stored reversed, the ID, the meta offset and the meta size.
-                H2Tag = new H2Tag[objectCount + 1];
-                BinReader.BaseStream.Position = currentOffset;
-                for (int i = 1; i <= objectCount; i++) {
-                    H2Tag[i].TagClass = strReverse(new string(BinReader.ReadChars(4)));
-                    H2Tag[i].TagID = BinReader.ReadInt32();
-                    H2Tag[i].MetaOffset = BinReader.ReadInt32();
-                    H2Tag[i].MetaSize = BinReader.ReadInt32();
-                }
-
-                // This assumes tag 1's meta starts right after the index. With indexOffset 0x100,
-                // indexSize 0x200 and a raw offset of 0x5300, mapMagic is 0x5000, so a raw offset
-                // of 0x5400 becomes file offset 0x400. With objectCount 0 the array has only slot
-                // 0, and reading H2Tag[1] throws.
-                mapMagic = H2Tag[1].MetaOffset - (indexOffset + indexSize);
-                mapSecondaryMagic = (primaryMagicConstantMagic - indexOffset) - 32;
-
-                // Runs only after mapMagic is taken from tag 1's raw offset. Doing it earlier
-                // would rebase tag 1 before the magic is known.
-                for (int i = 1; i <= objectCount; i++) {
-                    H2Tag[i].MetaOffset = H2Tag[i].MetaOffset - mapMagic;
-                }
-
-                // Paths are consecutive zero-terminated strings in tag order, so the i-th string
-                // belongs to tag i. An empty path leaves TagPath null.
-                BinReader.BaseStream.Position = fileTableOffset;
-                for (int i = 1; i <= objectCount; i++) {
+                    BinReader.BaseStream.Position = 0x00000198;          //Get map string
+                    char chr;
+                    // Reads a zero-terminated name with the reader's default UTF-8 decoding. The text
+                    // is appended to the existing mapName.
                     while ((chr = BinReader.ReadChar()) != 0x00000000) {
-                        H2Tag[i].TagPath = H2Tag[i].TagPath + chr;
+                        mapName = mapName + chr;
                     }
+
+                    // Index header layout: a value at +0, the object index offset at +8 and the object
+                    // count at +24.
+                    BinReader.BaseStream.Position = indexOffset;          //Get offsets
+                    primaryMagicConstantMagic = BinReader.ReadInt32();
+                    BinReader.BaseStream.Position += 4;
+                    objectIndexOffset = BinReader.ReadInt32();
+                    BinReader.BaseStream.Position += 12;
+                    objectCount = BinReader.ReadInt32();
+
+                    // Tag entries start 32 bytes past indexOffset, moved by the difference of the two
+                    // index values. If they are equal, entries begin at indexOffset + 32.
+                    Int64 currentOffset = indexOffset + 32 + (objectIndexOffset - primaryMagicConstantMagic);
+                    // One extra slot so tags can sit at 1..objectCount. Each entry is 16 bytes: a
+                    // 4-char class stored reversed, the ID, the meta offset and the meta size.
+                    H2Tag = new H2Tag[objectCount + 1];
+                    BinReader.BaseStream.Position = currentOffset;
+                    for (int i = 1; i <= objectCount; i++) {
+                        H2Tag[i].TagClass = strReverse(new string(BinReader.ReadChars(4)));
+                        H2Tag[i].TagID = BinReader.ReadInt32();
+                        H2Tag[i].MetaOffset = BinReader.ReadInt32();
+                        H2Tag[i].MetaSize = BinReader.ReadInt32();
+                    }
+
+                    // This assumes tag 1's meta starts right after the index. With indexOffset 0x100,
+                    // indexSize 0x200 and a raw offset of 0x5300, mapMagic is 0x5000, so a raw offset
+                    // of 0x5400 becomes file offset 0x400. With objectCount 0 the array has only slot
+                    // 0, and reading H2Tag[1] throws.
+                    mapMagic = H2Tag[1].MetaOffset - (indexOffset + indexSize);
+                    mapSecondaryMagic = (primaryMagicConstantMagic - indexOffset) - 32;
+
+                    // Runs only after mapMagic is taken from tag 1's raw offset. Doing it earlier
+                    // would rebase tag 1 before the magic is known.
+                    for (int i = 1; i <= objectCount; i++) {
+                        H2Tag[i].MetaOffset = H2Tag[i].MetaOffset - mapMagic;
+                    }
+
+                    // Paths are consecutive zero-terminated strings in tag order, so the i-th string
+                    // belongs to tag i. An empty path leaves TagPath null.
+                    BinReader.BaseStream.Position = fileTableOffset;
+                    for (int i = 1; i <= objectCount; i++) {
+                        while ((chr = BinReader.ReadChar()) != 0x00000000) {
+                            H2Tag[i].TagPath = H2Tag[i].TagPath + chr;
+                        }
+                    }
+                } finally {
+                    BinReader.Close();
                 }
-                BinReader.Close();
                 MapLoaded = true;
             }
 
@@ -240,23 +243,26 @@ namespace LoadHalo2MapC
             {
                 BinaryReader sReader = new BinaryReader(new FileStream(MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
                 string StringIdName = "nulled";
-                sReader.BaseStream.Position = stringidindexoffset + id;
-                uint set1 = sReader.ReadUInt16();
-                Int16 set2 = sReader.ReadInt16();
-                if (set2 > 0) {
-                    sReader.BaseStream.Position = stringidtableoffset + set1 + (65535 * set2) + 2;
-                    ASCIIEncoding encoding = new ASCIIEncoding();
-                    Byte[] buffer = new byte[24];
-                    buffer = sReader.ReadBytes(24);
-                    StringIdName = encoding.GetString(buffer);
-                } else if (set2 < 1) {
-                    sReader.BaseStream.Position = stringidtableoffset + set1;
-                    ASCIIEncoding encoding = new ASCIIEncoding();
-                    Byte[] buffer = new byte[24];
-                    buffer = sReader.ReadBytes(24);
-                    StringIdName = encoding.GetString(buffer);
+                try {
+                    sReader.BaseStream.Position = stringidindexoffset + id;
+                    uint set1 = sReader.ReadUInt16();
+                    Int16 set2 = sReader.ReadInt16();
+                    if (set2 > 0) {
+                        sReader.BaseStream.Position = stringidtableoffset + set1 + (65535 * set2) + 2;
+                        ASCIIEncoding encoding = new ASCIIEncoding();
+                        Byte[] buffer = new byte[24];
+                        buffer = sReader.ReadBytes(24);
+                        StringIdName = encoding.GetString(buffer);
+                    } else if (set2 < 1) {
+                        sReader.BaseStream.Position = stringidtableoffset + set1;
+                        ASCIIEncoding encoding = new ASCIIEncoding();
+                        Byte[] buffer = new byte[24];
+                        buffer = sReader.ReadBytes(24);
+                        StringIdName = encoding.GetString(buffer);
+                    }
+                } finally {
+                    sReader.Close();
                 }
-                sReader.Close();
                 return StringIdName;
             }
 
@@ -297,71 +303,74 @@ namespace LoadHalo2MapC
                 H2ReflexiveCount = 1;
 
                 BinaryReader depReader = new BinaryReader(new FileStream(MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
-                depReader.BaseStream.Position = CurrentOffset;
-                for (int pos = 0; pos <= CurrentSize - 4; pos = pos + 0x00000004) {
-                    depReader.BaseStream.Position = CurrentOffset + pos;
-                    string TagClass = new string(depReader.ReadChars(4));
-                    TagClass = strReverse(TagClass);
-                    Int32 TagID = depReader.ReadInt32();
+                try {
+                    depReader.BaseStream.Position = CurrentOffset;
+                    for (int pos = 0; pos <= CurrentSize - 4; pos = pos + 0x00000004) {
+                        depReader.BaseStream.Position = CurrentOffset + pos;
+                        string TagClass = new string(depReader.ReadChars(4));
+                        TagClass = strReverse(TagClass);
+                        Int32 TagID = depReader.ReadInt32();
 
-                    // Starts at 0, which includes the unfilled slot. Its TagID 0 and null class
-                    // and path fail the first two tests, and the TagPath != null test keeps it out
-                    // of the lone IDs. The first matching tag wins.
-                    for (int i = 0; i <= objectCount; i++) {
-                        if (TagID == H2Tag[i].TagID && TagClass == H2Tag[i].TagClass) {
-                            // Position - 8 is the start of the class field, CurrentOffset + pos.
-                            H2Dependancy[H2DependancyCount].OffsetFound = depReader.BaseStream.Position - 8;
-                            H2Dependancy[H2DependancyCount].TagClass = TagClass;
-                            H2Dependancy[H2DependancyCount].TagID = TagID;
-                            H2Dependancy[H2DependancyCount].TagPath = H2Tag[i].TagPath;
-                            H2DependancyCount++;
-                            break;
-                        } else if (TagID == -1 && TagClass == H2Tag[i].TagClass) {
-                            H2Dependancy[H2DependancyCount].OffsetFound = depReader.BaseStream.Position - 8;
-                            H2Dependancy[H2DependancyCount].TagClass = TagClass;
-                            H2Dependancy[H2DependancyCount].TagID = -1;
-                            H2Dependancy[H2DependancyCount].TagPath = "Null";
-                            H2DependancyCount++;
-                            break;
-                        } else if (TagID == H2Tag[i].TagID && TagClass != H2Tag[i].TagClass && H2Tag[i].TagPath != null) {
-                            H2LoneID[H2LoneIDCount].OffsetFound = depReader.BaseStream.Position - 8;
-                            H2LoneID[H2LoneIDCount].TagID = TagID;
-                            // A lone ID records the matched tag's own class, not the four
-                            // characters read from the meta.
-                            H2LoneID[H2LoneIDCount].TagClass = H2Tag[i].TagClass;
-                            H2LoneID[H2LoneIDCount].TagPath = H2Tag[i].TagPath;
-                            H2LoneIDCount++;
-                            break;
+                        // Starts at 0, which includes the unfilled slot. Its TagID 0 and null class
+                        // and path fail the first two tests, and the TagPath != null test keeps it out
+                        // of the lone IDs. The first matching tag wins.
+                        for (int i = 0; i <= objectCount; i++) {
+                            if (TagID == H2Tag[i].TagID && TagClass == H2Tag[i].TagClass) {
+                                // Position - 8 is the start of the class field, CurrentOffset + pos.
+                                H2Dependancy[H2DependancyCount].OffsetFound = depReader.BaseStream.Position - 8;
+                                H2Dependancy[H2DependancyCount].TagClass = TagClass;
+                                H2Dependancy[H2DependancyCount].TagID = TagID;
+                                H2Dependancy[H2DependancyCount].TagPath = H2Tag[i].TagPath;
+                                H2DependancyCount++;
+                                break;
+                            } else if (TagID == -1 && TagClass == H2Tag[i].TagClass) {
+                                H2Dependancy[H2DependancyCount].OffsetFound = depReader.BaseStream.Position - 8;
+                                H2Dependancy[H2DependancyCount].TagClass = TagClass;
+                                H2Dependancy[H2DependancyCount].TagID = -1;
+                                H2Dependancy[H2DependancyCount].TagPath = "Null";
+                                H2DependancyCount++;
+                                break;
+                            } else if (TagID == H2Tag[i].TagID && TagClass != H2Tag[i].TagClass && H2Tag[i].TagPath != null) {
+                                H2LoneID[H2LoneIDCount].OffsetFound = depReader.BaseStream.Position - 8;
+                                H2LoneID[H2LoneIDCount].TagID = TagID;
+                                // A lone ID records the matched tag's own class, not the four
+                                // characters read from the meta.
+                                H2LoneID[H2LoneIDCount].TagClass = H2Tag[i].TagClass;
+                                H2LoneID[H2LoneIDCount].TagPath = H2Tag[i].TagPath;
+                                H2LoneIDCount++;
+                                break;
+                            }
+
+
                         }
-
-
                     }
-                }
 
-                //Scans the meta for reflexives
-                depReader.BaseStream.Position = CurrentOffset;
-                for (int pos = 0; pos <= CurrentSize - 4; pos = pos + 0x00000004) {
-                    depReader.BaseStream.Position = CurrentOffset + pos;
-                    // Each aligned value is treated as a memory pointer. With the meta at 0x400,
-                    // size 0x100 and mapMagic 0x5000, a value of 0x5480 translates to 0x480. That
-                    // is inside the meta, so it is recorded. The end bound is inclusive.
-                    Int64 Translation = depReader.ReadInt32() - mapMagic;
-                    if (Translation >= CurrentOffset && Translation <= CurrentOffset + CurrentSize) {
-                        // The chunk count is the 4 bytes just before the pointer. At pos 0 this
-                        // reads before the meta start.
-                        depReader.BaseStream.Position = (CurrentOffset + pos) - 4;
-                        Int32 ChunkCount = depReader.ReadInt32();
-                        H2Reflexive[H2ReflexiveCount].Location = (CurrentOffset + pos) - 4;
-                        H2Reflexive[H2ReflexiveCount].ChunkCount = ChunkCount;
-                        H2Reflexive[H2ReflexiveCount].Translation = Translation;
-                        H2ReflexiveCount++;
+                    //Scans the meta for reflexives
+                    depReader.BaseStream.Position = CurrentOffset;
+                    for (int pos = 0; pos <= CurrentSize - 4; pos = pos + 0x00000004) {
+                        depReader.BaseStream.Position = CurrentOffset + pos;
+                        // Each aligned value is treated as a memory pointer. With the meta at 0x400,
+                        // size 0x100 and mapMagic 0x5000, a value of 0x5480 translates to 0x480. That
+                        // is inside the meta, so it is recorded. The end bound is inclusive.
+                        Int64 Translation = depReader.ReadInt32() - mapMagic;
+                        if (Translation >= CurrentOffset && Translation <= CurrentOffset + CurrentSize) {
+                            // The chunk count is the 4 bytes just before the pointer. At pos 0 this
+                            // reads before the meta start.
+                            depReader.BaseStream.Position = (CurrentOffset + pos) - 4;
+                            Int32 ChunkCount = depReader.ReadInt32();
+                            H2Reflexive[H2ReflexiveCount].Location = (CurrentOffset + pos) - 4;
+                            H2Reflexive[H2ReflexiveCount].ChunkCount = ChunkCount;
+                            H2Reflexive[H2ReflexiveCount].Translation = Translation;
+                            H2ReflexiveCount++;
+                        }
                     }
-                }
 
-                H2DependancyCount--;
-                H2LoneIDCount--;
-                H2ReflexiveCount--;
-                depReader.Close();
+                    H2DependancyCount--;
+                    H2LoneIDCount--;
+                    H2ReflexiveCount--;
+                } finally {
+                    depReader.Close();
+                }
             }
 
             /// <summary>
