@@ -47,35 +47,35 @@ namespace WindowsApplication1
 
             for (int i = 0; i < x.Length; i++)
             {
-                x[i] = (float)((float)X[i]);
+                x[i] = (float)X[i];
             }
             for (int i = 0; i < x.Length; i++)
             {
-                y[i] = (float)((float)Y[i]);
+                y[i] = (float)Y[i];
             }
             for (int i = 0; i < x.Length; i++)
             {
-                z[i] = (float)((float)Z[i]);
+                z[i] = (float)Z[i];
             }
             for (int i = 0; i < U.Length; i++)
             {
-                u[i] = (float)((float)U[i]);
+                u[i] = (float)U[i];
             }
             for (int i = 0; i < V.Length; i++)
             {
-                v[i] = (float)((float)V[i]);
+                v[i] = (float)V[i];
             }
             for (int i = 0; i < x.Length; i++)
             {
-                nx[i] = (float)((float)NX[i]);
+                nx[i] = (float)NX[i];
             }
             for (int i = 0; i < x.Length; i++)
             {
-                ny[i] = (float)((float)NY[i]);
+                ny[i] = (float)NY[i];
             }
             for (int i = 0; i < x.Length; i++)
             {
-                nz[i] = (float)((float)NZ[i]);
+                nz[i] = (float)NZ[i];
             }
             for (int i = 0; i < x.Length; i++)
             {
