@@ -173,8 +173,7 @@ namespace LoadHalo2MapC
                 TreeView1.Sorted = true;
                 // Maximum is objectCount + 1, so the final value of objectCount never goes over
                 // it.
-                int max = (int)objectCount;
-                ProgressBar1.Maximum = max + 1;
+                ProgressBar1.Maximum = (int)objectCount + 1;
                 ProgressBar1.Minimum = 0;
                 ProgressBar1.Value = 0;
                 ListBox ListBox1 = new ListBox();
@@ -213,8 +212,7 @@ namespace LoadHalo2MapC
             /// </summary>
             public void LoadIntoListBox(ListBox Listbox1, ProgressBar ProgressBar1, string TagClass)
             {
-                int max = (int)objectCount;
-                ProgressBar1.Maximum = max + 1;
+                ProgressBar1.Maximum = (int)objectCount + 1;
                 ProgressBar1.Minimum = 0;
                 ProgressBar1.Value = 0;
 
@@ -250,14 +248,12 @@ namespace LoadHalo2MapC
                     if (set2 > 0) {
                         sReader.BaseStream.Position = stringidtableoffset + set1 + (65535 * set2) + 2;
                         ASCIIEncoding encoding = new ASCIIEncoding();
-                        Byte[] buffer = new byte[24];
-                        buffer = sReader.ReadBytes(24);
+                        Byte[] buffer = sReader.ReadBytes(24);
                         StringIdName = encoding.GetString(buffer);
                     } else if (set2 < 1) {
                         sReader.BaseStream.Position = stringidtableoffset + set1;
                         ASCIIEncoding encoding = new ASCIIEncoding();
-                        Byte[] buffer = new byte[24];
-                        buffer = sReader.ReadBytes(24);
+                        Byte[] buffer = sReader.ReadBytes(24);
                         StringIdName = encoding.GetString(buffer);
                     }
                 } finally {
