@@ -155,10 +155,10 @@ namespace LoadHalo2MapC
             /// <summary>
             /// Returns the characters in reverse order: "abcd" gives "dcba", and "" gives "".
             /// </summary>
-            public string strReverse(string strReverse) {
+            public string strReverse(string text) {
                 string newString = "";
-                for (int i = 1; i <= strReverse.Length; i++) {
-                    newString = newString + strReverse.Substring(strReverse.Length - i, 1);
+                for (int i = 1; i <= text.Length; i++) {
+                    newString = newString + text.Substring(text.Length - i, 1);
                 }
                 return newString;
             }
